@@ -8,19 +8,13 @@ using ParametersManager.Valorizations.Attributes;
 using ParametersManager.Valorizations.Configurations;
 using ParametersManager.Valorizations.Objects;
 using ParametersManager.Valorizations.Parameters;
-using ConfigurationManager = ParametersManager.Valorizations.Configurations.ConfigurationManager;
 using Ps2ParametersManager;
 using DD.SysDev.Architecture;
-using DD.PM;
-using DD.FM;
 using DD.FM.Architecture;
 using System.Threading;
 using System.Collections;
 using ATV71Dtm.Drive.DeviceServices.Common.Tools;
-using ATV71Dtm.FunctionsManager;
 using ATV71Dtm.Drive.DeviceServices.Common.Tools.ParametersManager;
-using ATV71Dtm.Drive.DeviceServices.Common.Smv3File;
-using ATV71Dtm.Configuration;
  
 
 
@@ -319,9 +313,8 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
             }
             
             // The local model is newer: for example a local VGP of 5 against a remote VGP of 3.
-            // The VFD side is also compared with the remote VGP, as written.
             if (attributePaths["VGP"].localDeviceValue > attributePaths["VGP"].remoteDriveValue &&
-                attributePaths["VFD"].localDeviceValue > attributePaths["VGP"].remoteDriveValue)
+                attributePaths["VFD"].localDeviceValue > attributePaths["VFD"].remoteDriveValue)
             {
                 inconsistentMode = _DEVICE_INCONSISTENT;
                 return;
@@ -330,7 +323,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
             // Checked only when the local model is not newer. If neither check matches,
             // inconsistentMode keeps its previous value.
             if (attributePaths["VGP"].remoteDriveValue > attributePaths["VGP"].localDeviceValue &&
-                attributePaths["VFD"].remoteDriveValue > attributePaths["VGP"].localDeviceValue)
+                attributePaths["VFD"].remoteDriveValue > attributePaths["VFD"].localDeviceValue)
             {
                 inconsistentMode = _DRIVE_INCONSISTENT;  // Drive version is more recent
                 return;

@@ -1,5 +1,5 @@
 using ArchitectureLayer.Architecture;
-using ATV71Dtm.Parameters;
+using System;
 using ATV71Dtm.Drive.DeviceServices.Common.Connect;
 
 namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
@@ -25,8 +25,11 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
         /// <param name="kernel"></param>
         public ServiceToolsExternalContextDefault(IKernel kernel)
         {
-            // No null check is made here, so a null kernel only surfaces later when the manager is
-            // first looked up.
+            if (kernel == null)
+            {
+                throw new ArgumentNullException(_ParameterNameKernel, string.Format(_ErrorMsgParameterCanNotBeNull,
+                    GetType().FullName, _FunctionNameGetOneFamilySynchronizedModeExternalContext, _ParameterNameKernel));
+            }
             this.kernel = kernel;
         }
 

@@ -1,5 +1,4 @@
 using ParametersManager.Valorizations;
-using ATV71Dtm.Drive.DeviceServices.Common.Protocol;
 
 namespace ATV71Dtm.Drive.DeviceServices.Common.Tools.ParametersManager
 {
