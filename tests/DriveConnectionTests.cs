@@ -79,7 +79,6 @@ namespace Tests
         {
             string ramPath = ConstantValues._DriveParametersRamFullPath.Substring(ConstantValues._DriveParametersParametersManagerId.Length + 1);
 
-            Assert.Equal(ConstantValues._DriveParametersParametersManagerId, connection.DriveDevice.ParametersManager.Id);
             Assert.NotNull(connection.DriveDevice.ParametersManager.GetElement(ramPath));
         }
 

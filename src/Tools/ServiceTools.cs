@@ -95,7 +95,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
         /// </summary>
         public bool WriteFunction(IParameter parameter, UInt16 value)
         {
-            return !externalContext.HasToStopDataTransfer && drive.Write(GetAddress(parameter), value);
+            return drive.Write(GetAddress(parameter), value);
         }
 
         /// <summary>
