@@ -64,8 +64,10 @@ namespace Tests
         [InlineData(4, 4, "DRIVE_INCONSISTENT")]
         [InlineData(3, 3, "")]
         [InlineData(2, 9, "")]
-        public void CompatibilityCheckComparesTheDriveVersionsWithTheModel(UInt16 vgp, UInt16 vfd, string expectedMode)
+        [InlineData(4, 5, "", "9")]
+        public void CompatibilityCheckComparesTheDriveVersionsWithTheModel(UInt16 vgp, UInt16 vfd, string expectedMode, string localVfd = "3")
         {
+            RamAttribute("VFD", "Value").ChangeFromString(this, localVfd);
             drive.Registers[3051] = vgp;
             drive.Registers[3050] = vfd;
             connection.SystemDevice.functionManager.Input = new StringReader("");
@@ -142,6 +144,30 @@ namespace Tests
             ConnectRunningDrive("\n1\n0\n", "State_Running");
 
             Assert.Equal(new[] { "DEC@6", "RDY@2" }, hmisValues);
+        }
+
+        [Fact]
+        public void ADriveThatKeepsBrakingEndsTheWaitWithoutTheDisconnectRequest()
+        {
+            drive.Registers[Address("HMIS")] = 6;
+
+            ConnectRunningDrive("\n1\n0\n", "State_Running");
+
+            Assert.Equal("DEC", RamAttribute("HMIS", "Value").AsString());
+            Assert.False(connection.SystemDevice.extraDataParametersManager.GetAttribute(InactiveCommandPath).AsBoolean());
+            Assert.False(CommandState("Command_Disconnect"));
+            Assert.False(connection.SystemDevice.IsInSynchroMode);
+            Assert.Equal(new[] { "OnReadyToReleaseProtocol" }, events);
+        }
+
+        [Fact]
+        public void TheWaitForTheDisconnectionEndsAfterItsLastCheck()
+        {
+            ConnectRunningDrive("\n1\n0\n", "State_Running", "Command_Disconnect");
+
+            Assert.True(CommandState("State_IsConnected"));
+            Assert.False(connection.SystemDevice.IsInSynchroMode);
+            Assert.Equal(new[] { "OnReadyToReleaseProtocol" }, events);
         }
     }
 }

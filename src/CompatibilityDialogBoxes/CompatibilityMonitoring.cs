@@ -85,6 +85,9 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
 
         private const string ADC_PARAM_NAME = "ADC";
         private const string FLU_PARAM_NAME = "FLU";
+        // Longest wait, in ms, for the drive to leave DC injection and deceleration: as for the
+        // connection state, a first check after 1 s, then 40 checks 250 ms apart.
+        private const int HMIS_WAIT_TIMEOUT = 11000;
 
 
         // This attibute path define where parameters model for build equipment is located ! Beware if hierarchy is modified ...
@@ -401,12 +404,15 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
                         }
 
                         // This blocks until the drive reports an HMIS value other than 1 (DCB) or
-                        // 6 (DEC). There is no timeout.
+                        // 6 (DEC), or until HMIS_WAIT_TIMEOUT, which clears watchDogState.
                         watchDogState &= WaitTheHMISStateChange();
 
                         IAttribute hMIS = this.currentDevice.parametersManager.GetAttribute(_HMISParamPath + "|ATB#Value");
-                        // After the wait the local model shows the drive as ready.
-                        hMIS.ChangeFromString(this, "RDY");
+                        // Once the drive has left braking, the local model shows it as ready.
+                        if (watchDogState)
+                        {
+                            hMIS.ChangeFromString(this, "RDY");
+                        }
                         
                      }                        
                     
@@ -416,7 +422,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
                         SetIsCommandDisconnectDueToFirmwareInconsistencyAttribute(true);
                         // Disconnect end of H7 and D2 stop
                         SetCommandState(ATTRIBUTE_COMMAND_DISCONNECT, true);
-                        // Waits until IsConnected reads false. This wait also has no timeout.
+                        // Waits until IsConnected reads false, for at most 40 checks.
                         watchDogState = WaitTheStateChange(false, ATTRIBUTE_COMMAND_IS_CONNECTED);
                     }
                                                             
@@ -673,7 +679,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
         private bool WaitTheHMISStateChange()
         {
             // The timer first fires after 1000 ms, then every 250 ms on a thread-pool thread. The
-            // caller blocks until CheckHMISStatus signals.
+            // caller blocks until CheckHMISStatus signals, or returns false after HMIS_WAIT_TIMEOUT.
             AutoResetEvent autoEvent = new AutoResetEvent(false);
 
             // Create an object containing the information we want
@@ -689,10 +695,10 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
             Timer stateTimer = new Timer(tcb, autoEvent, 1000, 250);
 
             // When autoEvent signals, dispose of the timer.
-            autoEvent.WaitOne();
+            bool hasChanged = autoEvent.WaitOne(HMIS_WAIT_TIMEOUT);
             stateTimer.Dispose();
 
-            return true;
+            return hasChanged;
 
            
         }
@@ -826,7 +832,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
                     bool cmdState = att.AsBoolean();
 
                     invokeCount++;
-                    if (cmdState == valuerWaiting)
+                    if (cmdState == valuerWaiting || invokeCount >= maxCount)
                     {
                         invokeCount = 0;
                         autoEvent.Set();
@@ -856,8 +862,21 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
 
                 AutoResetEvent autoEvent = (AutoResetEvent)stateInfo;
                 
-                
-                UInt32 i = this.GetHMISValue();
+                // A tick that comes while the previous one still reads is skipped, so that only one
+                // of them locks and reads through serviceTools at a time.
+                if (!Monitor.TryEnter(this))
+                {
+                    return;
+                }
+                UInt32 i;
+                try
+                {
+                    i = this.GetHMISValue();
+                }
+                finally
+                {
+                    Monitor.Exit(this);
+                }
 
                 // Any value other than 1 or 6 releases the waiter, including 0 when the read
                 // fails.
