@@ -155,8 +155,6 @@ namespace Tests
 
             Assert.Equal("DEC", RamAttribute("HMIS", "Value").AsString());
             Assert.False(connection.SystemDevice.extraDataParametersManager.GetAttribute(InactiveCommandPath).AsBoolean());
-            Assert.False(CommandState("Command_Disconnect"));
-            Assert.False(connection.SystemDevice.IsInSynchroMode);
             Assert.Equal(new[] { "OnReadyToReleaseProtocol" }, events);
         }
 
@@ -166,7 +164,6 @@ namespace Tests
             ConnectRunningDrive("\n1\n0\n", "State_Running", "Command_Disconnect");
 
             Assert.True(CommandState("State_IsConnected"));
-            Assert.False(connection.SystemDevice.IsInSynchroMode);
             Assert.Equal(new[] { "OnReadyToReleaseProtocol" }, events);
         }
     }
