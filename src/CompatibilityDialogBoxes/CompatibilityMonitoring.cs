@@ -67,7 +67,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
         private const string ATTRIBUTE_MOTOR_RUN_STATE = "MDL#Environment|CFG#States|CFG#DeviceStates|PRM#MotorRunning|ATB#value";
         private const string ATTRIBUTE_COMMAND_STOP_STATE = "MDL#Environment|CFG#ATVCommandState|PRM#Command_Stop|ATB#command.state";
         private const string ATTRIBUTE_COMMAND_DISCONNECT = "MDL#Environment|CFG#ATVCommandState|PRM#Command_Disconnect|ATB#command.state";
-        private const string ATTRIBUTE_COMMAND_RUNCOMAND_ENABALED = "MDL#Environment|CFG#ATVCommandState|PRM#State_RunCommandEnabled|ATB#command.state";
+        private const string ATTRIBUTE_COMMAND_RUNCOMMAND_ENABLED = "MDL#Environment|CFG#ATVCommandState|PRM#State_RunCommandEnabled|ATB#command.state";
         private const string ATTRIBUTE_COMMAND_STATE_RUNALLOWED = "MDL#Environment|CFG#ATVCommandState|PRM#State_RunAllowed|ATB#command.state";
         private const string ATTRIBUTE_COMMAND_INACTIVE_FIRMWARE_INCOMPATIBLE = "MDL#Environment|CFG#States|CFG#AdditionnalStates|CFG#WarningStates|PRM#InactiveCommandInFirmwareInCompatibleMode|ATB#value";
 
@@ -364,7 +364,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
                     {
                         SetCommandState(ATTRIBUTE_COMMAND_STATE_RUNALLOWED, false); //Prevent state changes 
                         SetCommandState(ATTRIBUTE_COMMAND_STOP_STATE, true);  
-                        SetCommandState(ATTRIBUTE_COMMAND_RUNCOMAND_ENABALED, true);
+                        SetCommandState(ATTRIBUTE_COMMAND_RUNCOMMAND_ENABLED, true);
                         
                         // Section for ADC Parameters 
                         UInt32 paramState = ReadParameterOnline(ADC_PARAM_NAME);
@@ -551,14 +551,14 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
         /// <summary>
         /// Write on-line and off-line Parameters 
         /// </summary>
-        /// <param name="paramereID"></param>
+        /// <param name="parameterID"></param>
         /// <param name="writeDefaultValue"></param>
-        private void WriteParameter(string paramereID, bool writeDefaultValue)
+        private void WriteParameter(string parameterID, bool writeDefaultValue)
         {
            // The local model is updated only after a successful drive write, so the local and
            // drive values stay aligned.
            bool isWritten = false;
-           IParameter paramAction = GetRAMParameter(paramereID);
+           IParameter paramAction = GetRAMParameter(parameterID);
 
            UInt16 valueToWrite = 0;
 
@@ -790,7 +790,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
                 Decceleration = 6,          // HMIS is in EC state          (hMode = 6)
             }
 
-            private bool valuerWaiting;
+            private bool valueWaiting;
             private int invokeCount;
             private int maxCount;
             private string path;
@@ -809,7 +809,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
                 maxCount = count;
                 path = attributePath;
                 this.device = device;
-                valuerWaiting = valueWaiting;
+                this.valueWaiting = valueWaiting;
             }
 
             public StatusChecker(DeviceBrick device, SystemDeviceBrick systemDevice, ServiceTools serviceTools)
@@ -832,7 +832,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
                     bool cmdState = att.AsBoolean();
 
                     invokeCount++;
-                    if (cmdState == valuerWaiting || invokeCount >= maxCount)
+                    if (cmdState == valueWaiting || invokeCount >= maxCount)
                     {
                         invokeCount = 0;
                         autoEvent.Set();
@@ -868,10 +868,10 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
                 {
                     return;
                 }
-                UInt32 i;
+                UInt32 hmisValue;
                 try
                 {
-                    i = this.GetHMISValue();
+                    hmisValue = this.GetHMISValue();
                 }
                 finally
                 {
@@ -880,7 +880,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
 
                 // Any value other than 1 or 6 releases the waiter, including 0 when the read
                 // fails.
-                if (i != 6 && i != 1 )
+                if (hmisValue != 6 && hmisValue != 1 )
                 {
                     autoEvent.Set();
                 }

@@ -11,7 +11,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
     public class ServiceToolsExternalContextDefault : ServiceTools.IExternalContext
     {
         #region Private fields
-        private const string _FunctionNameGetOneFamilySynchronizedModeExternalContext = "ServiceToolsExternalContextDefault";
+        private const string _FunctionNameServiceToolsExternalContextDefault = "ServiceToolsExternalContextDefault";
         private const string _ParameterNameKernel = "kernel";
         private const string _ErrorMsgParameterCanNotBeNull = "{0}-{1} : parameter \"{2}\" can not be null.";
 
@@ -28,7 +28,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
             if (kernel == null)
             {
                 throw new ArgumentNullException(_ParameterNameKernel, string.Format(_ErrorMsgParameterCanNotBeNull,
-                    GetType().FullName, _FunctionNameGetOneFamilySynchronizedModeExternalContext, _ParameterNameKernel));
+                    GetType().FullName, _FunctionNameServiceToolsExternalContextDefault, _ParameterNameKernel));
             }
             this.kernel = kernel;
         }
