@@ -388,8 +388,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
 
                         // Section for FLU Parameters 
                         UInt32 paramFLUState = ReadParameterOnline(FLU_PARAM_NAME);
-                        // A FLU value of 1 is EnumFLUValues.Continuous.
-                        if (paramFLUState == 1)
+                        if (paramFLUState == (UInt32)EnumFLUValues.Continuous)
                         {
 
                             IList<string> listParamState = new List<string>();
@@ -880,7 +879,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
 
                 // Any value other than 1 or 6 releases the waiter, including 0 when the read
                 // fails.
-                if (hmisValue != 6 && hmisValue != 1 )
+                if (hmisValue != (UInt32)EnumHMIS.Decceleration && hmisValue != (UInt32)EnumHMIS.CurrentDCInjection)
                 {
                     autoEvent.Set();
                 }
