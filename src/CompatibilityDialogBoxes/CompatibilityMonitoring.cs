@@ -257,10 +257,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
 
         private IAttribute GetParameterAttribute(string paramPath)
         {
-            IAttribute att = null;
-            att = m_ParametersManager.GetAttribute(paramPath);
-
-            return att;
+            return m_ParametersManager.GetAttribute(paramPath);
         }
 
         /// <summary>
@@ -297,8 +294,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
 
             foreach (KeyValuePair<string, sAddressPath> attributeEntry in attributePaths)
             {
-                IAttribute att = null;
-                att = GetParameterAttribute((String)attributeEntry.Value.path);
+                IAttribute att = GetParameterAttribute(attributeEntry.Value.path);
 
                 if (att.AsString() != null && att.AsString().Length > 0)
                 {
@@ -543,8 +539,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
 
         private IParameter GetRAMParameter(string parameterID)
         {
-            IParameter paramAction = (IParameter)this.currentDevice.parametersManager.GetElement(string.Format(_RAMParamPath, parameterID));
-            return paramAction;
+            return (IParameter)this.currentDevice.parametersManager.GetElement(string.Format(_RAMParamPath, parameterID));
         }
 
         /// <summary>
@@ -850,9 +845,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.src.CompatibilityDialogBoxes
 
                 x <<= 8;
 
-                int z = x + y;
-
-                return z;
+                return x + y;
             }
           
             public void CheckHMISStatus(Object stateInfo)
